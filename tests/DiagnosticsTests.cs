@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using SYSPROSA_Diagnostics.Classes;
 using Xunit;
 
 namespace SYSPROSA_Diagnostics.Tests
@@ -85,6 +86,17 @@ namespace SYSPROSA_Diagnostics.Tests
                 Call(_diagnostics.DecompressFiles, string.Format("<EncryptionSeed>seed</EncryptionSeed><InputFileName>{0}</InputFileName>", _missing)));
             Assert.StartsWith("ERROR:",
                 Call(_diagnostics.DecompressFiles, string.Format("<EncryptionSeed>other</EncryptionSeed><InputFileName>{0}</InputFileName>", _compressed)));
+        }
+
+        [Fact]
+        public void HandlerLoadsCompressionLibraryFromManagedAssemblies()
+        {
+            string _baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            Directory.CreateDirectory(Path.Combine(_baseDirectory, "ManagedAssemblies"));
+            File.Copy(Path.Combine(_baseDirectory, "SYSPROSA_SYSPRO.dll"), Path.Combine(_baseDirectory, "ManagedAssemblies", "SYSPROSA_SYSPRO.dll"), true);
+
+            Assert.NotNull(HelperClass.currentDomain_AssemblyResolve(null, new ResolveEventArgs("SYSPROSA_SYSPRO, Version=1.0.0.0")));
+            Assert.Null(HelperClass.currentDomain_AssemblyResolve(null, new ResolveEventArgs("Other, Version=1.0.0.0")));
         }
     }
 }
