@@ -12,10 +12,11 @@ namespace SYSPROInstanceLibrary
             using (Aes _aes = CreateAes(key))
             using (ICryptoTransform _encryptor = _aes.CreateEncryptor())
             {
+                byte[] _iv = _aes.IV;
                 byte[] _cipher = _encryptor.TransformFinalBlock(data, 0, data.Length);
-                byte[] _result = new byte[_aes.IV.Length + _cipher.Length];
-                Buffer.BlockCopy(_aes.IV, 0, _result, 0, _aes.IV.Length);
-                Buffer.BlockCopy(_cipher, 0, _result, _aes.IV.Length, _cipher.Length);
+                byte[] _result = new byte[_iv.Length + _cipher.Length];
+                Buffer.BlockCopy(_iv, 0, _result, 0, _iv.Length);
+                Buffer.BlockCopy(_cipher, 0, _result, _iv.Length, _cipher.Length);
                 return _result;
             }
         }
