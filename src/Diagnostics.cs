@@ -116,16 +116,18 @@ namespace SYSPROSA_Diagnostics
 
                 File.WriteAllBytes(_outFileName, encryptedByte);
 
-                if (Directory.Exists(_tempPath))
-                {
-                    Directory.Delete(_tempPath, true);
-                }
-
                 return Encoding.Default.GetBytes(_outFileName);
             }
             catch (Exception e)
             {
                 return Encoding.Default.GetBytes("ERROR:" + e.Message);
+            }
+            finally
+            {
+                if (Directory.Exists(_tempPath))
+                {
+                    Directory.Delete(_tempPath, true);
+                }
             }
         }
 

@@ -76,12 +76,14 @@ namespace SYSPROSA_Diagnostics.Tests
             Diagnostics _diagnostics = new Diagnostics();
             string _file = WriteFile("d.txt", "d");
             string _missing = Path.Combine(_root, "missing.bin");
+            int _tempFolders = Directory.GetDirectories(Path.GetTempPath(), "CompressEncyptFiles_*").Length;
             string _compressed = Call(_diagnostics.CompressFiles, string.Format("<EncryptionSeed>seed</EncryptionSeed><Item>{0}</Item>", _file));
 
             Assert.Equal("ERROR:Invalid XML document. 'EncryptionSeed' value is missing.",
                 Call(_diagnostics.CompressFiles, string.Format("<Item>{0}</Item>", _file)));
             Assert.Equal("ERROR:No files found.",
                 Call(_diagnostics.CompressFiles, string.Format("<EncryptionSeed>seed</EncryptionSeed><Item>{0}</Item>", _missing)));
+            Assert.Equal(_tempFolders, Directory.GetDirectories(Path.GetTempPath(), "CompressEncyptFiles_*").Length);
             Assert.Equal(string.Format("ERROR:Input file {0} does not exist.", _missing),
                 Call(_diagnostics.DecompressFiles, string.Format("<EncryptionSeed>seed</EncryptionSeed><InputFileName>{0}</InputFileName>", _missing)));
             Assert.StartsWith("ERROR:",
