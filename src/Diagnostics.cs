@@ -41,7 +41,6 @@ namespace SYSPROSA_Diagnostics
                 string _srcFileDirectory = string.Empty;
                 string _srcFileName = string.Empty;
                 string _destFileName = string.Empty;
-                string _withoutFile = string.Empty;
                 int _suffix = 0;
 
                 //browse through files
